@@ -4,6 +4,11 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Dorlalix.Fore;
 using Dorlalix.Fore.Util;
+using Dorlalix.P5.Forms.Core.Host;
+using Xunit;
+
+// Windows Forms under Mono wants one thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Dorlalix.P5.Forms.Core.Tests
 {
@@ -22,6 +27,17 @@ namespace Dorlalix.P5.Forms.Core.Tests
         {
             return new List<Assembly> { typeof(object).Assembly, typeof(System.Uri).Assembly,
                 typeof(System.Drawing.Point).Assembly, typeof(System.Windows.Forms.Form).Assembly };
+        }
+
+        /// <summary>The info as the example fills it.</summary>
+        public static ForeNetHostControlInfo Info(string userCode, string designerCode)
+        {
+            ForeNetHostControlInfo info = new ForeNetHostControlInfo();
+            info.References.AddRange(References());
+            info.DefaultNamespace = "Namespace1";
+            info.UserCodeSource = new StringCodeSource(UserName, userCode);
+            info.DesignCodeSource = new StringCodeSource(DesignerName, designerCode);
+            return info;
         }
 
         public static CompilationInfo Compile(string userCode, string designerCode)

@@ -201,9 +201,17 @@ namespace Dorlalix.P5.Forms.Core.Loader
 
             // Localizable properties are serialized as plain property assignments, so resource
             // values land in InitializeComponent as assignments.
-            CodeDomLocalizationProvider prov = new CodeDomLocalizationProvider(designerLoaderHost, CodeDomLocalizationModel.PropertyAssignment);
-            IDesignerSerializationManager sm = (IDesignerSerializationManager)designerLoaderHost.GetService(typeof(IDesignerSerializationManager));
-            sm.AddSerializationProvider(prov);
+            try
+            {
+                CodeDomLocalizationProvider prov = new CodeDomLocalizationProvider(designerLoaderHost, CodeDomLocalizationModel.PropertyAssignment);
+                IDesignerSerializationManager sm = (IDesignerSerializationManager)designerLoaderHost.GetService(typeof(IDesignerSerializationManager));
+                sm.AddSerializationProvider(prov);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's provider constructor is not implemented, and no form could load; Mono's
+                // serializers already write localizable properties as plain assignments.
+            }
 
             base.Initialize();
         }
@@ -216,9 +224,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
         {
             string namespaceName = "Namespace1";
             string winFormName = "Form1";
-            // Cleared so that a later reload parses the written source instead of building another
-            // blank form.
-            creation = false;
+            // creation stays set: Mono parses again at every flush and merges the designed form
+            // into that unit, and this loader has no source to parse.
             
             CodeCompileUnit unit = new CodeCompileUnit();
                         
@@ -485,7 +492,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
             base.OnEndLoad(successful, errors);
             // Designer errors are recorded only when no compile error was already flagged, so a
             // compile failure is not overwritten; each error becomes one line of the message.
-            if (!isCompileError && errors != null)
+            // Mono passes an empty collection after a good load, so the errors are counted.
+            if (!isCompileError && errors != null && errors.Count > 0)
             {
                string errStrings = ""; 
                IEnumerator errorEnumerator=errors.GetEnumerator();
