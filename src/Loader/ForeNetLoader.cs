@@ -42,6 +42,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
         private string designerLoadErrorMsg;
 
         private bool loading = false;
+        /// <summary> Unit of the load </summary>
+        private CodeCompileUnit parsedUnit;
 
         public override bool Loading
         {
@@ -224,8 +226,9 @@ namespace Dorlalix.P5.Forms.Core.Loader
         {
             string namespaceName = "Namespace1";
             string winFormName = "Form1";
-            // creation stays set: Mono parses again at every flush and merges the designed form
-            // into that unit, and this loader has no source to parse.
+            // Cleared so that a later reload parses the written source instead of building another
+            // blank form.
+            creation = false;
             
             CodeCompileUnit unit = new CodeCompileUnit();
                         
@@ -321,9 +324,16 @@ namespace Dorlalix.P5.Forms.Core.Loader
         {
             try
             {
+                // Mono parses again at every flush, to merge the designed form into the unit; .NET
+                // parses only while loading. The unit of the load serves, so a new form has one and
+                // the form class name is not set back from the code as it was.
+                if (!loading && parsedUnit != null)
+                {
+                    return parsedUnit;
+                }
                 if (creation)
                 {
-                    return CreateNew();
+                    return parsedUnit = CreateNew();
                 }
 
                 CodeCompileUnit unit = null;
@@ -392,7 +402,7 @@ namespace Dorlalix.P5.Forms.Core.Loader
                     string[] nameArray = GetFormName(compilationInfo).Split('.');
                     hostControlInfo.FormClassName = nameArray[nameArray.Length - 1];
                 }
-                return unit;
+                return parsedUnit = unit;
             }
             catch
             {
