@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
 using Dorlalix.Fore;
@@ -81,6 +82,11 @@ namespace Dorlalix.P5.Forms.Core.Host
             changes.ComponentRemoved += delegate { UpdateSelectable(); };
             changes.ComponentRename += delegate { UpdateSelectable(); };
 
+            // .NET's designer host gives every component a "(Name)" row that renames its site;
+            // Mono's does not, so the grid could not rename a component.
+            ((IExtenderProviderService)host.GetService(typeof(IExtenderProviderService)))
+                .AddExtenderProvider(new NameExtenderProvider());
+
             propertyGridWindow.UpdateHostSurfaceIfActive(surface);
             propertyGridWindow.UpdateHostIfActive(host);
             UpdateSelectable();
@@ -99,6 +105,29 @@ namespace Dorlalix.P5.Forms.Core.Host
         private void UpdateSelectable()
         {
             propertyGridWindow.UpdateSelectableIfActive(host.Container.Components);
+        }
+
+        /// <summary>
+        /// Свойство "(Name)" компонентов: имя их сайта
+        /// </summary>
+        [ProvideProperty("Name", typeof(IComponent))]
+        private class NameExtenderProvider : IExtenderProvider
+        {
+            public bool CanExtend(object extendee)
+            {
+                return extendee is IComponent && ((IComponent)extendee).Site != null;
+            }
+
+            [ParenthesizePropertyName(true), Category("Design"), MergableProperty(false)]
+            public string GetName(IComponent component)
+            {
+                return component.Site.Name;
+            }
+
+            public void SetName(IComponent component, string name)
+            {
+                component.Site.Name = name;
+            }
         }
     }
 }

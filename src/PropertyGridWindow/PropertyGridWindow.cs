@@ -155,8 +155,8 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             if (generator == null)
                 generator = new ForeNetCodeGenerator();
 
-            // An invalid name is written back to the old value, but the form class name below
-            // still receives the rejected value.
+            // An invalid name is written back to the old value and does not reach the form class
+            // name below.
             bool isNameProperty = e.ChangedItem.PropertyDescriptor.Name == "Name";
 
             //недопустимое имя - возвращаем прежнее значение
@@ -165,7 +165,7 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
 
             // Renaming the form also renames its generated class, kept in the
             // ForeNetHostControlInfo service of the surface.
-            if (propertyGrid.SelectedObject is Form && isNameProperty)
+            else if (propertyGrid.SelectedObject is Form && isNameProperty)
             {
                 ForeNetHostControlInfo controlInfo =
                     HostSurface.GetService(typeof(ForeNetHostControlInfo)) as ForeNetHostControlInfo;

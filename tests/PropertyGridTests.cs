@@ -1,0 +1,164 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Dorlalix.P5.Forms.Core.Host;
+using Dorlalix.P5.Forms.Core.PropertyGridWindow;
+using Xunit;
+using GridWindow = Dorlalix.P5.Forms.Core.PropertyGridWindow.PropertyGridWindow;
+
+namespace Dorlalix.P5.Forms.Core.Tests
+{
+    /// <summary>A control from an assembly that the IDE did not reference.</summary>
+    public class UnreferencedControl : Control
+    {
+    }
+
+    public class PropertyGridTests
+    {
+        static readonly string User = Samples.Read(Samples.UserName);
+        static readonly string Designer = Samples.Read(Samples.DesignerName);
+
+        readonly GridWindow window = new GridWindow();
+        ForeNetHostControl control;
+        IDesignerHost host;
+
+        ForeNetHostControlInfo Open(string user, string designer)
+        {
+            ForeNetHostControlInfo info = Samples.Info(user, designer);
+            control = new ForeNetHostControl(info, window);
+            host = (IDesignerHost)info.DesignSurface.GetService(typeof(IDesignerHost));
+            return info;
+        }
+
+        static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+        }
+
+        [Fact]
+        public void TreeNestsTheFormsComponentsAndSelectsTheChosenOne()
+        {
+            Open(User, Designer
+                .Replace("        Private Button1", @"        Private Panel1: System.Windows.Forms.Panel;
+        Private MenuStrip1: System.Windows.Forms.MenuStrip;
+        Private FileItem: System.Windows.Forms.ToolStripMenuItem;
+        Private OpenItem: System.Windows.Forms.ToolStripMenuItem;
+        Private ListView1: System.Windows.Forms.ListView;
+        Private ColumnHeader1: System.Windows.Forms.ColumnHeader;
+        Private SplitContainer1: System.Windows.Forms.SplitContainer;
+        Private Button1")
+                .Replace("            Self.Controls.Add(Self.Button1);", @"            Self.Panel1 := New System.Windows.Forms.Panel();
+            Self.MenuStrip1 := New System.Windows.Forms.MenuStrip();
+            Self.FileItem := New System.Windows.Forms.ToolStripMenuItem();
+            Self.OpenItem := New System.Windows.Forms.ToolStripMenuItem();
+            Self.ListView1 := New System.Windows.Forms.ListView();
+            Self.ColumnHeader1 := New System.Windows.Forms.ColumnHeader();
+            Self.SplitContainer1 := New System.Windows.Forms.SplitContainer();
+            Self.Panel1.Controls.Add(Self.Button1);
+            Self.FileItem.DropDownItems.Add(Self.OpenItem);
+            Self.MenuStrip1.Items.Add(Self.FileItem);
+            Self.ListView1.Columns.Add(Self.ColumnHeader1);
+            Self.Controls.Add(Self.Panel1);
+            Self.Controls.Add(Self.MenuStrip1);
+            Self.Controls.Add(Self.ListView1);
+            Self.Controls.Add(Self.SplitContainer1);"));
+            ComboBoxTree combo = window.Controls[0].Controls.OfType<ComboBoxTree>().Single();
+            IContainer components = host.Container;
+
+            TreeNode form = Assert.Single(combo.Nodes.Cast<TreeNode>());
+            Assert.Same(host.RootComponent, form.Tag);
+            TreeNode Child(TreeNode parent, string name) =>
+                parent.Nodes.Cast<TreeNode>().Single(n => n.Tag == components.Components[name]);
+            TreeNode button = Child(Child(form, "Panel1"), "Button1");
+            Child(Child(Child(form, "MenuStrip1"), "FileItem"), "OpenItem");
+            Child(Child(form, "ListView1"), "ColumnHeader1");
+            SplitContainer split = (SplitContainer)components.Components["SplitContainer1"];
+            Assert.Equal(new object[] { split.Panel1, split.Panel2 },
+                Child(form, "SplitContainer1").Nodes.Cast<TreeNode>().Select(n => n.Tag));
+
+            combo.SelectedNode = button;
+
+            ISelectionService selection = (ISelectionService)host.GetService(typeof(ISelectionService));
+            Assert.Same(button.Tag, selection.PrimarySelection);
+            Assert.Same(button.Tag, window.PropertyGrid.SelectedObject);
+        }
+
+        /// <summary>Sets the value as the grid's editor does, and raises the grid's change event.</summary>
+        void EditName(string name)
+        {
+            GridItem root = window.PropertyGrid.SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            GridItem item = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>().Concat(new[] { c }))
+                .Single(i => i.Label == "(Name)");
+            object old = item.Value;
+            item.PropertyDescriptor.SetValue(window.PropertyGrid.SelectedObject, name);
+            typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(window.PropertyGrid, new object[] { new PropertyValueChangedEventArgs(item, old) });
+        }
+
+        [Fact]
+        public void RenameRejectsAnInvalidNameAndRenamesTheFormClass()
+        {
+            ForeNetHostControlInfo info = Open(User, Designer);
+            List<string> renames = new List<string>();
+            info.FormNameChanged += (s, e) => renames.Add(e.OldName + ">" + e.NewName);
+
+            EditName("1 bad");
+            Assert.Equal("Form1", host.RootComponent.Site.Name);
+            Assert.Equal("Form1", info.FormClassName);
+            Assert.Empty(renames);
+
+            EditName("MyForm");
+            Assert.Equal("MyForm", info.FormClassName);
+            Assert.Equal(new[] { "Form1>MyForm" }, renames);
+        }
+
+        [Fact]
+        public void HandlersAreListedWrittenAndFound()
+        {
+            ForeNetHostControlInfo info = Open(User.Replace("    End Class;",
+                "        Private Sub Other( x : System.Int32 );\n        Begin\n        End Sub;\n    End Class;"), Designer);
+            IEventBindingService events = (IEventBindingService)host.GetService(typeof(IEventBindingService));
+            Button button = (Button)host.Container.Components["Button1"];
+            EventDescriptor click = TypeDescriptor.GetEvents(button)["Click"];
+            EventDescriptor enter = TypeDescriptor.GetEvents(button)["Enter"];
+
+            Assert.Equal(new[] { "Button1_Click" }, events.GetCompatibleMethods(click).Cast<string>());
+
+            string userCode = info.UserCodeSource.Content;
+            Assert.True(events.ShowCode(button, click));
+            Assert.Equal(userCode, info.UserCodeSource.Content);
+
+            events.GetEventProperty(enter).SetValue(button, "Button1_Enter");
+            Assert.True(events.ShowCode(button, enter));
+            string written = info.UserCodeSource.Content;
+            int stub = written.IndexOf("Private Sub Button1_Enter( sender : System.Object; e : System.EventArgs );");
+            Assert.InRange(stub, written.IndexOf("Button1_Click"), written.IndexOf("End Class"));
+            int cursor = info.UserCodeWriter.CursorPosition;
+            Assert.True(written.LastIndexOf("Begin", cursor) > stub);
+            Assert.Equal("", written.Substring(cursor, written.IndexOf("End Sub", cursor) - cursor).Trim());
+            control.SaveHost();
+            Assert.Contains("Self.Button1.Enter += New System.EventHandler(Self.Button1_Enter);", info.DesignCodeSource.Content);
+
+            ErrorMessage error = null;
+            info.ErrorOccurred += (s, e) => error = e.Error;
+            host.Container.Add(new UnreferencedControl(), "Unreferenced1");
+            Assert.Empty(events.GetCompatibleMethods(click));
+            Assert.Same(info.Error, error);
+            Assert.Contains(error.CompilationResult.MessageBunch.Messages, m => m.RelatedLocation.FileName == Samples.DesignerName);
+        }
+
+        [Fact]
+        public void GridSiteAnswersTheHostsServices()
+        {
+            Open(User, Designer);
+
+            Assert.Same(host.GetService(typeof(IEventBindingService)),
+                window.PropertyGrid.Site.GetService(typeof(IEventBindingService)));
+        }
+    }
+}
