@@ -436,6 +436,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
             // Only the first namespace and its first type are written; the loaded imports are
             // replaced by a fixed default set.
             LoadDefaultDesignImports(unit.Namespaces[0].Imports);
+            // Mono's shared root serializer keeps the class name of the first form it wrote.
+            unit.Namespaces[0].Types[0].Name = LoaderHost.RootComponent.Site.Name;
             CodeTypeMember constructor = null;
             foreach (CodeTypeMember mm in unit.Namespaces[0].Types[0].Members)
             {
