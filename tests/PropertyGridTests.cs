@@ -4,6 +4,7 @@ using System.ComponentModel.Design;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using Dorlalix.P5.Forms.Core.Host;
 using Dorlalix.P5.Forms.Core.PropertyGridWindow;
 using Xunit;
@@ -86,14 +87,19 @@ namespace Dorlalix.P5.Forms.Core.Tests
             Assert.Same(button.Tag, window.PropertyGrid.SelectedObject);
         }
 
-        /// <summary>Sets the value as the grid's editor does, and raises the grid's change event.</summary>
-        void EditName(string name)
+        GridItem Row(string label)
         {
             GridItem root = window.PropertyGrid.SelectedGridItem;
             while (root.Parent != null)
                 root = root.Parent;
-            GridItem item = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>().Concat(new[] { c }))
-                .Single(i => i.Label == "(Name)");
+            return root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>().Concat(new[] { c }))
+                .Single(i => i.Label == label);
+        }
+
+        /// <summary>Sets the value as the grid's editor does, and raises the grid's change event.</summary>
+        void EditName(string name)
+        {
+            GridItem item = Row("(Name)");
             object old = item.Value;
             item.PropertyDescriptor.SetValue(window.PropertyGrid.SelectedObject, name);
             typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -112,9 +118,12 @@ namespace Dorlalix.P5.Forms.Core.Tests
             Assert.Equal("Form1", info.FormClassName);
             Assert.Empty(renames);
 
+            control.SaveHost();
             EditName("MyForm");
             Assert.Equal("MyForm", info.FormClassName);
             Assert.Equal(new[] { "Form1>MyForm" }, renames);
+            control.SaveHost();
+            Assert.Contains("Class MyForm:", info.DesignCodeSource.Content);
         }
 
         [Fact]
@@ -133,8 +142,15 @@ namespace Dorlalix.P5.Forms.Core.Tests
             Assert.True(events.ShowCode(button, click));
             Assert.Equal(userCode, info.UserCodeSource.Content);
 
-            events.GetEventProperty(enter).SetValue(button, "Button1_Enter");
-            Assert.True(events.ShowCode(button, enter));
+            PropertyGrid grid = window.PropertyGrid;
+            grid.SelectedObject = button;
+            foreach (ToolStripItem tab in grid.Controls.OfType<ToolStrip>().Single().Items)
+                if (!(grid.SelectedTab is EventsTab))
+                    tab.PerformClick();
+            grid.SelectedGridItem = Row("Enter");
+            Control view = grid.Controls[0].Controls[0];
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
             string written = info.UserCodeSource.Content;
             int stub = written.IndexOf("Private Sub Button1_Enter( sender : System.Object; e : System.EventArgs );");
             Assert.InRange(stub, written.IndexOf("Button1_Click"), written.IndexOf("End Class"));

@@ -39,9 +39,14 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             if (events == null || SelectedGridItem == null || SelectedGridItem.PropertyDescriptor == null
                 || !(SelectedObject is IComponent))
                 return;
-            EventDescriptor e = events.GetEvent(SelectedGridItem.PropertyDescriptor);
-            if (e != null)
-                events.ShowCode((IComponent)SelectedObject, e);
+            PropertyDescriptor row = SelectedGridItem.PropertyDescriptor;
+            EventDescriptor e = events.GetEvent(row);
+            if (e == null)
+                return;
+            // A row without a handler is first given one, as .NET's grid does.
+            if (row.GetValue(SelectedObject) == null)
+                row.SetValue(SelectedObject, events.CreateUniqueMethodName((IComponent)SelectedObject, e));
+            events.ShowCode((IComponent)SelectedObject, e);
         }
     }
 }
