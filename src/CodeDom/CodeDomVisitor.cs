@@ -8,7 +8,7 @@ namespace Dorlalix.P5.Forms.Core.CodeDom
 {
     /// <summary>
     /// Turns a Fore syntax tree, after the semantic phase, into CodeDom for Mono's designer
-    /// loader (the table "To CodeDom and back" of fore-syntax.md).
+    /// loader.
     /// </summary>
     public class CodeDomVisitor
     {

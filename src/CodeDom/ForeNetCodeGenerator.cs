@@ -11,7 +11,7 @@ using System.Text;
 namespace Dorlalix.P5.Forms.Core.CodeDom
 {
     /// <summary>
-    /// Writes CodeDom as the Fore subset that CodeDomVisitor reads back (fore-syntax.md): four
+    /// Writes CodeDom as the Fore subset that CodeDomVisitor reads back: four
     /// spaces a level, the Imports on top, no Namespace block for the default namespace.
     /// </summary>
     public class ForeNetCodeGenerator

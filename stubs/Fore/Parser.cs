@@ -1,4 +1,4 @@
-// Stand-in for the maker's Fore compiler (which can't be had here): the parser of the subset in fore-syntax.md.
+// Stand-in for the maker's Fore compiler (which can't be had here): the parser of the Fore subset that CodeDomVisitor reads.
 using System;
 using System.Collections.Generic;
 using Dorlalix.Fore.Ast;
