@@ -169,6 +169,48 @@ namespace Dorlalix.P5.Forms.Core.Tests
         }
 
         [Fact]
+        public void ShowCodeRenamesAndFindsTheWiredHandlerByItsDeclaration()
+        {
+            ForeNetHostControlInfo info = Open(User.Replace("( sender", "(sender").Replace("    End Class;",
+                "        Private Sub Form1_ResizeEnd( sender : System.Object; e : System.EventArgs );\n        Begin\n        End Sub;\n" +
+                "        Private Sub Picked( s : System.Object; args : System.EventArgs );\n        Begin\n        End Sub;\n    End Class;"),
+                Designer.Replace("Self.Text :=", "Self.ResizeEnd += New System.EventHandler(Self.Form1_ResizeEnd);\n            Self.Text :="));
+            IEventBindingService events = (IEventBindingService)host.GetService(typeof(IEventBindingService));
+            Button button = (Button)host.Container.Components["Button1"];
+            Form form = (Form)host.RootComponent;
+            EventDescriptorCollection buttonEvents = TypeDescriptor.GetEvents(button), formEvents = TypeDescriptor.GetEvents(form);
+
+            // A wired handler whose header is laid out otherwise than a stub's is renamed.
+            events.GetEventProperty(buttonEvents["Click"]).SetValue(button, "OnOk");
+            Assert.True(events.ShowCode(button, buttonEvents["Click"]));
+            string code = info.UserCodeSource.Content;
+            Assert.Contains("Private Sub OnOk(sender : System.Object; e : System.EventArgs );", code);
+            Assert.InRange(info.UserCodeWriter.CursorPosition, code.IndexOf("Begin", code.IndexOf("OnOk")), code.IndexOf("MessageBox"));
+
+            // A listed handler is found whatever its parameters are called.
+            Assert.Contains("Picked", events.GetCompatibleMethods(buttonEvents["Enter"]).Cast<string>());
+            code = info.UserCodeSource.Content;
+            events.GetEventProperty(buttonEvents["Enter"]).SetValue(button, "Picked");
+            Assert.True(events.ShowCode(button, buttonEvents["Enter"]));
+            Assert.Equal(code, info.UserCodeSource.Content);
+
+            // The wiring of ResizeEnd is not taken for Resize's.
+            events.GetEventProperty(formEvents["Resize"]).SetValue(form, "Form1_Resize");
+            Assert.True(events.ShowCode(form, formEvents["Resize"]));
+            Assert.Contains("Sub Form1_ResizeEnd(", info.UserCodeSource.Content);
+            Assert.Contains("Sub Form1_Resize(", info.UserCodeSource.Content);
+
+            // A handler name holding "Begin" leaves the cursor in the body, new or found.
+            events.GetEventProperty(formEvents["ResizeBegin"]).SetValue(form, "Form1_ResizeBegin");
+            Assert.True(events.ShowCode(form, formEvents["ResizeBegin"]));
+            code = info.UserCodeSource.Content;
+            int cursor = info.UserCodeWriter.CursorPosition;
+            Assert.Equal("", code.Substring(cursor, code.IndexOf("End Sub", cursor) - cursor).Trim());
+            Assert.True(events.ShowCode(form, formEvents["ResizeBegin"]));
+            Assert.Equal(cursor, info.UserCodeWriter.CursorPosition);
+        }
+
+        [Fact]
         public void GridSiteAnswersTheHostsServices()
         {
             Open(User, Designer);

@@ -312,8 +312,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
                     }
                 }
             }
-            // Null when no form class is found; Parse then fails on Split, and the catch returns
-            // null.
+            // Null when no form class is found; Parse then fails on Split, and the catch passes
+            // the exception on.
             return null;
         }
 
@@ -351,8 +351,8 @@ namespace Dorlalix.P5.Forms.Core.Loader
                 foreach (ICodeSource codeSource in codeSourceList)
                 {
 
-                    // Every source must be a StringCodeSource or the cast throws and Parse returns
-                    // null. Copies are passed so the compiler never holds the caller's objects.
+                    // Every source must be a StringCodeSource or the cast throws out of Parse.
+                    // Copies are passed so the compiler never holds the caller's objects.
                     StringCodeSource ss = (StringCodeSource)codeSource;
                     compilationInfo.CompilationConfig.CodeSources.Add(
                         new StringCodeSource(ss.Name, ss.Content));
@@ -406,10 +406,10 @@ namespace Dorlalix.P5.Forms.Core.Loader
             }
             catch
             {
-                // Any exception, including a missing form class or an invalid cast, yields a null
-                // unit rather than propagating out of the load.
+                // Any exception, including a missing form class or an invalid cast, goes on to the
+                // designer loader, which reports it as the load's error.
                 CompilationInfo.isUtilCall = false;
-                return null;
+                throw;
             }
         }
 

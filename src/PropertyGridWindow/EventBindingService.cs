@@ -179,8 +179,8 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 info.CompilationConfig.CodeSources.Add(HostControlInfo.DesignCodeSource);
 
                 ForeCompiler fc = new ForeCompiler(info);
-                // The flag is static, and it is set around the compile only. An exception in
-                // Compile leaves it true, because the catch below does not reset it.
+                // The flag is static, and it is set around the compile only; the catch below
+                // resets it too, so an exception in Compile does not leave it set.
                 CompilationInfo.isUtilCall = true;
                 fc.Compile();                
                 CompilationInfo.isUtilCall = false;
@@ -248,6 +248,7 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             }
             catch
             {
+                CompilationInfo.isUtilCall = false;
                 return new string[0];
             }
         }
@@ -372,9 +373,10 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 component_Site_Name = component.Site.Name + "\\.";
             }
             // Finds the handler wired in designer code, for example Self.button1.Click += New
-            // ...(Self.OnClick), and takes the name inside Self.(...). The greedy .* reaches to
-            // the last parenthesis on the line.
-            Regex reg = new Regex("Self\\." + component_Site_Name + eventName + ".*\\(Self\\.(?<eventHandler>.*)\\)");
+            // ...(Self.OnClick), and takes the name inside Self.(...). The += after the event name
+            // keeps a longer event such as ResizeEnd from matching Resize. The greedy .* reaches
+            // to the last parenthesis on the line.
+            Regex reg = new Regex("Self\\." + component_Site_Name + eventName + "\\s*\\+=.*\\(Self\\.(?<eventHandler>.*)\\)");
             Match eventString = reg.Match(designContent);
             string eventHandler = string.Empty;
             if (eventString.Success)
@@ -397,33 +399,37 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             string c = sc.Content;
             int cursor_position = 0;
             // An empty range means no matching method exists, so a stub goes in just before the
-            // first End Class. Code without End Class makes IndexOf return -1 and Substring throw.
+            // first End Class after the form class's last method, or after the form class's start
+            // when it has none. Code without End Class makes IndexOf return -1 and Substring throw.
             if (method_range.Equals(new FileRange()))
             {
-                int num = c.IndexOf("End Class", StringComparison.OrdinalIgnoreCase);
+                int num = c.IndexOf("End Class", StartOffset(c, LocationLastMethod()), StringComparison.OrdinalIgnoreCase);
                 string c_temp = c.Substring(0, num);
                 string methodCreate = CreateEventHandler(methodName, e, 0);
                 c_temp += methodCreate;
                 c_temp += "\t" + c.Substring(num);
                 // Offset 9 counts from the start of Begin past the word, newline and three tabs.
-                // That lands on the empty body line of the stub.
-                cursor_position = num + methodCreate.IndexOf("Begin", StringComparison.OrdinalIgnoreCase) + 9;
+                // That lands on the empty body line of the stub. Begin is matched as a whole word,
+                // so a method name that holds it, such as Form1_ResizeBegin, is passed over.
+                cursor_position = num + Regex.Match(methodCreate, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
                 HostControlInfo.UserCodeWriter.SavedContent = c_temp;
                 HostControlInfo.UserCodeSource.Content = c_temp;
             }
             else
             {
+                // The found method's start: its header is renamed and the cursor set from there.
+                int num1 = StartOffset(c, method_range);
                 if (!string.IsNullOrEmpty(eventHandler))
                 {
-                    // Renames the wired handler's declaration to the bound name. It matches only
-                    // when the header text equals exactly what CreateSimpleEventHandler produces.
-                    c = c.Replace(CreateSimpleEventHandler(eventHandler, e, 0),
-                        CreateSimpleEventHandler(methodName, e, 0));
+                    // Renames the wired handler's declaration to the bound name: the first whole
+                    // word after the method's start that is the handler's name, however the
+                    // header is laid out.
+                    Match declared = new Regex("\\b" + Regex.Escape(eventHandler) + "\\b").Match(c, num1);
+                    c = c.Substring(0, declared.Index) + methodName + c.Substring(declared.Index + declared.Length);
                 }
                 //Поиск конца метода для того, чтобы установить курсор в нужное место
-                int num1 = c.IndexOf(methodName, StringComparison.OrdinalIgnoreCase);
                 string c_buff = c.Substring(num1);
-                cursor_position = num1 + c_buff.IndexOf("Begin", StringComparison.OrdinalIgnoreCase) + 9;
+                cursor_position = num1 + Regex.Match(c_buff, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
                 HostControlInfo.UserCodeWriter.SavedContent = c; 
                 HostControlInfo.UserCodeSource.Content = c;                
             }
@@ -466,8 +472,6 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 arg_list = "( " + arg_list + " )";
             }
             sb.Append(text + "\n");
-            // The header layout must stay in step with CreateSimpleEventHandler, or renames in
-            // ShowCode stop matching.
             sb.Append(text + "\t\tPrivate Sub " + methodName + arg_list + ";\n");
             sb.Append(text + "\t\tBegin\n");
             sb.Append(text + "\t\t\t\n");            
@@ -477,8 +481,7 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
         }
 
         /// <summary>
-        /// Builds only the declaration line, in the same format as the stub header, so it can be
-        /// used as a search and replace key.
+        /// Builds only the declaration line, in the same format as the stub header.
         /// </summary>
         private string CreateSimpleEventHandler(string methodName, EventDescriptor e, int leftPosition)
         {
@@ -512,7 +515,7 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
 
         /// <summary>
         /// Reparses the user code and returns the location of a form method with the given name
-        /// whose parameter names match the delegate's by position. An empty range means none was
+        /// whose parameter types match the delegate's by position. An empty range means none was
         /// found.
         /// </summary>
         private FileRange SearchEventHandler(string methodName, EventDescriptor e)
@@ -548,9 +551,11 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                                         canCompile = true;
                                         for (int i = 0; i < md.Parameters.Count; i++)
                                         {
-                                            // Matching is by parameter name only, not type. This
-                                            // pairs with the names CreateEventHandler writes.
-                                            if (md.Parameters[i].ParamName.Text != method.GetParameters()[i].Name)
+                                            // Matching is by the last part of the parameter's type as
+                                            // written, not its name, so every method that GetMethods
+                                            // lists by type is found.
+                                            if (md.Parameters[i].TypeName.Name.Names[md.Parameters[i].TypeName.Name.Names.Count - 1]
+                                                != method.GetParameters()[i].ParameterType.Name)
                                             {
                                                 canCompile = false;
                                                 break;
@@ -595,6 +600,19 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 }
             }
             return ast.Location;
+        }
+
+        /// <summary>
+        /// Offset in text of the range's start; lines and columns count from 1.
+        /// </summary>
+        private static int StartOffset(string text, FileRange range)
+        {
+            int offset = 0;
+            for (int line = 1; line < range.StartLine; line++)
+            {
+                offset = text.IndexOf('\n', offset) + 1;
+            }
+            return offset + range.StartColumn - 1;
         }
 
         internal void ValidateMethodName(string objB)
