@@ -157,6 +157,11 @@ namespace Dorlalix.P5.Forms.Core.Tests
             int cursor = info.UserCodeWriter.CursorPosition;
             Assert.True(written.LastIndexOf("Begin", cursor) > stub);
             Assert.Equal("", written.Substring(cursor, written.IndexOf("End Sub", cursor) - cursor).Trim());
+            // A second double-click, raised as Mono's view raises it, keeps the row's handler.
+            foreach (string step in new[] { "OnMouseDown", "OnDoubleClick", "OnMouseDoubleClick" })
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 10000, 0) });
+            Assert.Equal(written, info.UserCodeSource.Content);
             control.SaveHost();
             Assert.Contains("Self.Button1.Enter += New System.EventHandler(Self.Button1_Enter);", info.DesignCodeSource.Content);
 
