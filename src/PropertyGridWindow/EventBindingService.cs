@@ -481,39 +481,6 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
         }
 
         /// <summary>
-        /// Builds only the declaration line, in the same format as the stub header.
-        /// </summary>
-        private string CreateSimpleEventHandler(string methodName, EventDescriptor e, int leftPosition)
-        {
-            string text = "";
-            for (int i = 0; i < leftPosition; i++)
-                text += " ";
-            StringBuilder sb = new StringBuilder();
-            MethodInfo method = e.EventType.GetMethod("Invoke");
-            string arg_list = "";
-            ParameterInfo[] pi = method.GetParameters();
-            bool firstItem = true;
-            foreach (ParameterInfo p in pi)
-            {
-                if (firstItem)
-                {
-                    firstItem = false;
-                }
-                else
-                {
-                    arg_list += "; ";
-                }
-                arg_list += p.Name + " : " + p.ParameterType.ToString();
-            }
-            if (pi.Length > 0)
-            {
-                arg_list = "( " + arg_list + " )";
-            }
-            sb.Append(text + "Private Sub " + methodName + arg_list + ";");
-            return sb.ToString();
-        }
-
-        /// <summary>
         /// Reparses the user code and returns the location of a form method with the given name
         /// whose parameter types match the delegate's by position. An empty range means none was
         /// found.
