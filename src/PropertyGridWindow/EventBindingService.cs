@@ -403,33 +403,33 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             // when it has none. Code without End Class makes IndexOf return -1 and Substring throw.
             if (method_range.Equals(new FileRange()))
             {
-                int num = c.IndexOf("End Class", StartOffset(c, LocationLastMethod()), StringComparison.OrdinalIgnoreCase);
-                string c_temp = c.Substring(0, num);
+                int endClass = c.IndexOf("End Class", StartOffset(c, LocationLastMethod()), StringComparison.OrdinalIgnoreCase);
+                string c_temp = c.Substring(0, endClass);
                 string methodCreate = CreateEventHandler(methodName, e, 0);
                 c_temp += methodCreate;
-                c_temp += "\t" + c.Substring(num);
+                c_temp += "\t" + c.Substring(endClass);
                 // Offset 9 counts from the start of Begin past the word, newline and three tabs.
                 // That lands on the empty body line of the stub. Begin is matched as a whole word,
                 // so a method name that holds it, such as Form1_ResizeBegin, is passed over.
-                cursor_position = num + Regex.Match(methodCreate, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
+                cursor_position = endClass + Regex.Match(methodCreate, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
                 HostControlInfo.UserCodeWriter.SavedContent = c_temp;
                 HostControlInfo.UserCodeSource.Content = c_temp;
             }
             else
             {
                 // The found method's start: its header is renamed and the cursor set from there.
-                int num1 = StartOffset(c, method_range);
+                int methodStart = StartOffset(c, method_range);
                 if (!string.IsNullOrEmpty(eventHandler))
                 {
                     // Renames the wired handler's declaration to the bound name: the first whole
                     // word after the method's start that is the handler's name, however the
                     // header is laid out.
-                    Match declared = new Regex("\\b" + Regex.Escape(eventHandler) + "\\b").Match(c, num1);
+                    Match declared = new Regex("\\b" + Regex.Escape(eventHandler) + "\\b").Match(c, methodStart);
                     c = c.Substring(0, declared.Index) + methodName + c.Substring(declared.Index + declared.Length);
                 }
                 //Поиск конца метода для того, чтобы установить курсор в нужное место
-                string c_buff = c.Substring(num1);
-                cursor_position = num1 + Regex.Match(c_buff, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
+                string c_buff = c.Substring(methodStart);
+                cursor_position = methodStart + Regex.Match(c_buff, "\\bBegin\\b", RegexOptions.IgnoreCase).Index + 9;
                 HostControlInfo.UserCodeWriter.SavedContent = c; 
                 HostControlInfo.UserCodeSource.Content = c;                
             }
@@ -582,15 +582,15 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
             return offset + range.StartColumn - 1;
         }
 
-        internal void ValidateMethodName(string objB)
+        internal void ValidateMethodName(string methodName)
         {
         }
 
-        internal void UseMethod(IComponent iComponent, EventDescriptor eventDescriptor, string objB)
+        internal void UseMethod(IComponent component, EventDescriptor eventDescriptor, string methodName)
         {
         }
 
-        internal void FreeMethod(IComponent iComponent, EventDescriptor eventDescriptor, string objA)
+        internal void FreeMethod(IComponent component, EventDescriptor eventDescriptor, string methodName)
         {
         }
 
@@ -675,9 +675,9 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 }
                 if ((value != null) && !(value is string))
                 {
-                    ArgumentException exception2 = new ArgumentException("EventBindingServiceBadArgType");
-                    exception2.HelpLink = "EventBindingServiceBadArgType";
-                    throw exception2;
+                    ArgumentException exception = new ArgumentException("EventBindingServiceBadArgType");
+                    exception.HelpLink = "EventBindingServiceBadArgType";
+                    throw exception;
                 }
                 string methodName = (string)value;
                 // An empty string is treated as null, so clearing the grid cell unbinds the
@@ -707,24 +707,24 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
 
                 if (site == null)
                 {
-                    InvalidOperationException exception3 = new InvalidOperationException("EventBindingServiceNoSite");
-                    exception3.HelpLink = "EventBindingServiceNoSite";
-                    throw exception3;
+                    InvalidOperationException exception = new InvalidOperationException("EventBindingServiceNoSite");
+                    exception.HelpLink = "EventBindingServiceNoSite";
+                    throw exception;
                 }
                 IDictionaryService service =
                     site.GetService(typeof(IDictionaryService)) as IDictionaryService;
                 if (service == null)
                 {
-                    InvalidOperationException exception4 = new InvalidOperationException("EventBindingServiceMissingService");
-                    exception4.HelpLink = "EventBindingServiceMissingService";
-                    throw exception4;
+                    InvalidOperationException exception = new InvalidOperationException("EventBindingServiceMissingService");
+                    exception.HelpLink = "EventBindingServiceMissingService";
+                    throw exception;
                 }
                 ReferenceEventClosure closure = new ReferenceEventClosure(component, this);
-                string objB = (string)service.GetValue(closure);
+                string oldMethodName = (string)service.GetValue(closure);
                 // Returns with no change events when the new name equals the stored one under
                 // ordinal comparison, or both are null.
-                if (object.ReferenceEquals(objB, methodName) ||
-                    ((objB != null) && (methodName != null) && ((methodName == null) || (0 == string.CompareOrdinal(objB, methodName)))))
+                if (object.ReferenceEquals(oldMethodName, methodName) ||
+                    ((oldMethodName != null) && (methodName != null) && ((methodName == null) || (0 == string.CompareOrdinal(oldMethodName, methodName)))))
                 {
                     return;
                 }
@@ -742,21 +742,21 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                 }
                 try
                 {
-                    IComponentChangeService service3 = site.GetService(typeof(IComponentChangeService)) as IComponentChangeService;
-                    if (service3 != null)
+                    IComponentChangeService changeService = site.GetService(typeof(IComponentChangeService)) as IComponentChangeService;
+                    if (changeService != null)
                     {
                         try
                         {
                             // Both the property and the event are announced as changing so undo
                             // and serialization see either view.
-                            service3.OnComponentChanging(component, this);
-                            service3.OnComponentChanging(component, Event);
+                            changeService.OnComponentChanging(component, this);
+                            changeService.OnComponentChanging(component, Event);
                         }
-                        catch (CheckoutException exception5)
+                        catch (CheckoutException exception)
                         {
                             // A cancelled checkout aborts quietly; any other checkout failure is
                             // rethrown.
-                            if (exception5 != CheckoutException.Canceled)
+                            if (exception != CheckoutException.Canceled)
                             {
                                 throw;
                             }
@@ -767,17 +767,17 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
                     {
                         _eventSvc.UseMethod((IComponent)component, _eventDesc, methodName);
                     }
-                    if (objB != null)
+                    if (oldMethodName != null)
                     {
-                        _eventSvc.FreeMethod((IComponent)component, _eventDesc, objB);
+                        _eventSvc.FreeMethod((IComponent)component, _eventDesc, oldMethodName);
                     }
                     // The dictionary is written between the changing and changed notifications,
                     // inside the transaction.
                     service.SetValue(closure, methodName);
-                    if (service3 != null)
+                    if (changeService != null)
                     {
-                        service3.OnComponentChanged(component, Event, null, null);
-                        service3.OnComponentChanged(component, this, objB, methodName);
+                        changeService.OnComponentChanged(component, Event, null, null);
+                        changeService.OnComponentChanged(component, this, oldMethodName, methodName);
                     }
                     OnValueChanged(component, EventArgs.Empty);
                     if (transaction != null)
