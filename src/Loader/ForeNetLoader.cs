@@ -233,12 +233,12 @@ namespace Dorlalix.P5.Forms.Core.Loader
             CodeCompileUnit unit = new CodeCompileUnit();
                         
             CodeNamespace ns = new CodeNamespace(namespaceName);
-            System.CodeDom.CodeNamespaceImportCollection is1 = ns.Imports;
-            is1.Add(new System.CodeDom.CodeNamespaceImport("System"));
-            is1.Add(new System.CodeDom.CodeNamespaceImport("System.ComponentModel"));
-            is1.Add(new System.CodeDom.CodeNamespaceImport("System.Windows.Forms"));
+            System.CodeDom.CodeNamespaceImportCollection imports = ns.Imports;
+            imports.Add(new System.CodeDom.CodeNamespaceImport("System"));
+            imports.Add(new System.CodeDom.CodeNamespaceImport("System.ComponentModel"));
+            imports.Add(new System.CodeDom.CodeNamespaceImport("System.Windows.Forms"));
             // This import string keeps its trailing semicolon as it stands.
-            is1.Add(new System.CodeDom.CodeNamespaceImport("Dorlalix.P5.Forms.Net;"));
+            imports.Add(new System.CodeDom.CodeNamespaceImport("Dorlalix.P5.Forms.Net;"));
             unit.Namespaces.Add(ns);
 
             CodeTypeDeclaration formClass = new CodeTypeDeclaration(winFormName);
@@ -279,16 +279,16 @@ namespace Dorlalix.P5.Forms.Core.Loader
                 // 1, 2, 0.
                 for (int i = 1; i <= cu.NamespacesList.Count; i++)
                 {
-                    int ii = 0;
+                    int namespaceIndex = 0;
                     if (i == cu.NamespacesList.Count)
                     {
-                        ii = 0;
+                        namespaceIndex = 0;
                     }
                     else
                     {
-                        ii = i;
+                        namespaceIndex = i;
                     }
-                    foreach (ClassDecl v in cu.NamespacesList[ii].ClassList)
+                    foreach (ClassDecl v in cu.NamespacesList[namespaceIndex].ClassList)
                     {
                         Type formClassType = null;
                         // Only the first base type is examined; a Fore base that derives from Form
@@ -446,7 +446,7 @@ namespace Dorlalix.P5.Forms.Core.Loader
                 // through.
                 if (mm is CodeTypeConstructor)
                 {
-                    constructor = (CodeTypeMember)mm;
+                    constructor = mm;
                     break;
                 }
                 if (mm is CodeMemberMethod)
