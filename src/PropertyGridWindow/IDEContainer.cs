@@ -52,7 +52,7 @@ namespace Dorlalix.P5.Forms.Core.PropertyGridWindow
         {
             // The site built by the base class is discarded; the component gets an IDESite, and
             // the base call's side effects are all that remain.
-            ISite s = base.CreateSite(component, name);
+            base.CreateSite(component, name);
             return new IDESite(component, this, name);
         }
 
